@@ -116,9 +116,9 @@ namespace ObdaRia.Communication
             // Example: a 300-char JSON gives bytes 1 and 44.
             len[0] = (byte)(length / 256);
             len[1] = (byte)(length % 256);
-            // The "0" plus the first JSON char occupy indices 3 and 4 and are overwritten by the
-            // length, so the payload must start after the header the receiver expects.
-            byte[] bytes = Encoding.ASCII.GetBytes(magic_header_pcs + "0" + jsonString);
+            // The "00" placeholder at indices 3 and 4 is overwritten by the length, so the JSON
+            // starts whole at index 5.
+            byte[] bytes = Encoding.ASCII.GetBytes(magic_header_pcs + "00" + jsonString);
             bytes[3] = len[0];
             bytes[4] = len[1];
             

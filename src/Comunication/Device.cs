@@ -354,7 +354,7 @@ namespace ObdaRia.Comunication
         {
             ActiveProfileId = profile_id;
             Command2Device cmd = new Command2Device();
-            Write(cmd.ConstructCmd(c2d_change_profile, profile_id));
+            Write(cmd.ConstructCmd(c2d_change_profile, profile_id.ToString()));
         }
 
         private void GetKeyCfg(KeyCfg key)

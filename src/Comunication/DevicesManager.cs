@@ -104,7 +104,7 @@ namespace ObdaRia.Comunication
                         var pid =  "PID_0012";
                         if (name != null)
                         {
-                            var startIndex = name.IndexOf('(');
+                            var startIndex = name.LastIndexOf('(');
                             var com = name.Substring(startIndex + 1);
                             com = com.Remove(com.Length - 1);
                             akbPorts.Add(new DevicePort.UsbPortInfo(com, pid));
@@ -182,11 +182,11 @@ namespace ObdaRia.Comunication
         /// <summary>
         /// Any tracked device whose COM port is no longer listed is removed. If the number of ports
         /// equals the number of devices, nothing is checked. If no ports remain at all, GetUsbPorts
-        /// returns null and nothing is removed here.
+        /// returns null and every device is removed.
         /// </summary>
         public void RemoveDeviceIfNeeded(string driverName)
         {
-            var akbPorts = GetUsbPorts();
+            var akbPorts = GetUsbPorts() ?? new List<DevicePort.UsbPortInfo>();
             if (akbPorts != null)
             {
                 Trace.WriteLine("num of TorriLorPorts : " + akbPorts.Count);

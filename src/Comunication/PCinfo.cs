@@ -439,9 +439,9 @@ namespace ObdaRia.Comunication
             // to the limit, e.g. 45 + 55 gives 100. Both values must be non-null here. Reset sets
             // them to 0 and 60, so with no matching sensors the result is 60.
             pcStatus.cpu.tjMax = (int)(pcStatus.cpu.core1Temp + pcStatus.cpu.core1DistanceToTjMax).Value;
-            // Seconds since system start, from the int millisecond counter. That counter turns
-            // negative after about 24.9 days, and so does this value.
-            pcStatus.board.tick = Environment.TickCount/1000;
+            // Seconds since system start, from the 64-bit millisecond counter, which does not wrap
+            // as the int one does after about 24.9 days.
+            pcStatus.board.tick = (int)(Environment.TickCount64/1000);
             pcStatus.time = GetUnixTime();
             return JsonSerializer.Serialize(pcStatus);
         }
