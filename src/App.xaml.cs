@@ -23,7 +23,7 @@ namespace ObdaRia
                 new LanguageSelectWindow().ShowDialog();
                 settings.Load();
             }
-            Resource.Culture = new CultureInfo(settings.Language);
+            Resource.Culture = new CultureInfo(settings.Language ?? "");
 
             // The language window was the first window, so it would otherwise stay MainWindow.
             var mainWindow = new MainWindow();

@@ -128,6 +128,12 @@ namespace ObdaRia
             {
                 dev.SetActiveProfileId(profile.Id);
             }
+            ShowKeys();
+        }
+
+        private void ShowKeys()
+        {
+            var profile = ui_profiles.SelectedItem as Profile;
             ui_keys.ItemsSource = profile?.Keys.Select(key => new KeyRow { Key = key, Icon = key.Icon.GetBitMapImage() }).ToList();
         }
 
@@ -341,7 +347,7 @@ namespace ObdaRia
             {
                 Trace.WriteLine(ex);
             }
-            Profile_Selected(this, e);
+            ShowKeys();
         }
 
         /// <summary>
