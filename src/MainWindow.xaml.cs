@@ -372,10 +372,12 @@ namespace ObdaRia
             }
         }
 
+        /// <summary>
+        /// The keypad's keywords are read again at the next tick.
+        /// </summary>
         public void onDynamicProfileConfigUpdated(Device dev)
         {
-            string devId = dev.Id ?? "";
-            _dynamicProfileConfigs[devId] = new DynamicProfileConfigs(devId);
+            _dynamicProfileConfigs.Remove(dev.Id ?? "");
             var settings = new Settings();
             settings.Load();
             _dynamicProfileDefault = settings.DynamicProfileSwithingDefaultProfile;
