@@ -70,20 +70,26 @@ namespace ObdaRia.Communication
             _rx_trd.Start();
         }
 
+        readonly object _writeLock = new object();
+
         /// <summary>
         /// Blocks the caller, polling every 200 ms, until the previous packet has been taken by the
-        /// writer thread.
+        /// writer thread, or the link is down or stopped, when nothing will take it. Callers take
+        /// turns, so no packet overwrites another.
         /// </summary>
         public void Write(byte[] content)
         {
-            while (_hasSomethingToWrite == true)
+            lock (_writeLock)
             {
-                Thread.Sleep(200);
+                while (_hasSomethingToWrite == true && _connected && !_stopped)
+                {
+                    Thread.Sleep(200);
+                }
+                // The content is set before the flag so the writer never sees the flag with stale
+                // content.
+                _contentToWrite = content;
+                _hasSomethingToWrite = true;
             }
-            // The content is set before the flag so the writer never sees the flag with stale
-            // content.
-            _contentToWrite = content;
-            _hasSomethingToWrite = true;
         }
 
         /// <summary>
@@ -220,9 +226,15 @@ namespace ObdaRia.Communication
                                 break;
                             case RspFromDevice.rsp_has_script:
                                 {
-                                    // Script text spans several lines, so the rest of the buffered
-                                    // input is taken at once and rejoined with '\n'.
-                                    string rest = _port.ReadExisting();
+                                    // Script text spans several lines, so the rest of the input is
+                                    // taken until the port stays quiet for 100 ms, and rejoined with
+                                    // '\n'.
+                                    string rest = "", more;
+                                    do
+                                    {
+                                        Thread.Sleep(100);
+                                        rest += more = _port.ReadExisting();
+                                    } while (more.Length > 0);
                                     KeyCfg aliasOwner = _device.GetActiveKey();
                                     aliasOwner?.OnGotScript(content + "\n" + rest);
                                 }
