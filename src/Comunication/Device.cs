@@ -122,7 +122,7 @@ namespace ObdaRia.Comunication
                 if (_driverName != value)
                 {
                     _driverName = value;
-                    OnPropertyChanged("_drivername");
+                    OnPropertyChanged("DriverName");
                 }
             }
         }

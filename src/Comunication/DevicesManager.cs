@@ -26,12 +26,13 @@ namespace ObdaRia.Comunication
             var query = new WqlEventQuery("SELECT * FROM Win32_DeviceChangeEvent WHERE EventType = 2 or EventType = 3");
             _watcher.EventArrived += new EventArrivedEventHandler(watcher_EventArrived);
             _watcher.Query = query;
+            // Set before the watcher starts, so a device made on its first event has it.
+            _pcinfo = pcinfo;
             _watcher.Start();
 
-            _pcinfo = pcinfo;
             // Devices already plugged in before listening starts are picked up with an empty drive
-            // name.
-            CreateDeviceIfNeeded("");
+            // name. Events come on worker threads meanwhile, so the list is changed under a lock.
+            lock (_devices) CreateDeviceIfNeeded("");
         }
 
         public void StopListening()
@@ -41,11 +42,12 @@ namespace ObdaRia.Comunication
 
         /// <summary>
         /// WMI raises this on a worker thread, so UI callbacks further down are posted through the
-        /// dispatcher.
+        /// dispatcher. Win32_DeviceChangeEvent names no drive, so the drive name is empty, as at
+        /// start; authentication finds the volume later.
         /// </summary>
         private void watcher_EventArrived(object sender, EventArrivedEventArgs e)
         {
-            string driverName = (e.NewEvent.Properties["DriveName"].Value.ToString());
+            string driverName = "";
             EventType eventType = (EventType)Convert.ToInt16(e.NewEvent.Properties["EventType"].Value);
 
 
@@ -64,11 +66,11 @@ namespace ObdaRia.Comunication
 
         private void onUsbInserted(string driveName)
         {
-            CreateDeviceIfNeeded(driveName);
+            lock (_devices) CreateDeviceIfNeeded(driveName);
         }
         private void onUsbRemoved(string driveName)
         {
-            RemoveDeviceIfNeeded(driveName);
+            lock (_devices) RemoveDeviceIfNeeded(driveName);
         }
 
         public void onInserted(Device dev)
@@ -92,7 +94,7 @@ namespace ObdaRia.Comunication
             List<DevicePort.UsbPortInfo> akbPorts = new List<DevicePort.UsbPortInfo>();
             using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE Caption like '%(COM%'"))
             {
-                var ports = searcher.Get();
+                using var ports = searcher.Get();
                 int num_of_akb = 0;
                 foreach (var port in ports)
                 {
@@ -113,6 +115,7 @@ namespace ObdaRia.Comunication
                             num_of_akb++;
                         }
                     }
+                    port.Dispose();
                 }
             }
             if (!akb_found)
@@ -180,9 +183,9 @@ namespace ObdaRia.Comunication
         }
 
         /// <summary>
-        /// Any tracked device whose COM port is no longer listed is removed. If the number of ports
-        /// equals the number of devices, nothing is checked. If no ports remain at all, GetUsbPorts
-        /// returns null and every device is removed.
+        /// Any tracked device whose COM port is no longer listed is removed, even when as many
+        /// ports as devices remain (one unplugged, another plugged in). If no ports remain at all,
+        /// GetUsbPorts returns null and every device is removed.
         /// </summary>
         public void RemoveDeviceIfNeeded(string driverName)
         {
@@ -190,10 +193,6 @@ namespace ObdaRia.Comunication
             if (akbPorts != null)
             {
                 Trace.WriteLine("num of TorriLorPorts : " + akbPorts.Count);
-                if (akbPorts.Count == _devices.Count)
-                {
-                    return;
-                }
                 for (int i = 0; i < _devices.Count; i++)
                 {
 

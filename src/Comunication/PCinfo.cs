@@ -398,15 +398,18 @@ namespace ObdaRia.Comunication
 
         }
         /// <summary>
-        /// Runs on each timer tick. _data_ready is set only after the whole pass, so a waiting
-        /// sender never sees half-filled values.
+        /// Runs on each timer tick. _data_ready is set only after the whole pass, and the pass
+        /// holds pcStatus, so the sender never serializes half-filled values.
         /// </summary>
         public void GetMonitorData()
         {
             // Reset before each pass is required. cpu.temp, core1Temp and core1DistanceToTjMax
             // only move in one direction, so without it a past peak would never fall.
-            pcStatus.reset();
-            DoGetMonitorData(false);
+            lock (pcStatus)
+            {
+                pcStatus.reset();
+                DoGetMonitorData(false);
+            }
 
             _data_ready = true;
         
@@ -438,12 +441,15 @@ namespace ObdaRia.Comunication
             // tjMax is derived from the hottest core: its temperature plus its remaining distance
             // to the limit, e.g. 45 + 55 gives 100. Both values must be non-null here. Reset sets
             // them to 0 and 60, so with no matching sensors the result is 60.
-            pcStatus.cpu.tjMax = (int)(pcStatus.cpu.core1Temp + pcStatus.cpu.core1DistanceToTjMax).Value;
-            // Seconds since system start, from the 64-bit millisecond counter, which does not wrap
-            // as the int one does after about 24.9 days.
-            pcStatus.board.tick = (int)(Environment.TickCount64/1000);
-            pcStatus.time = GetUnixTime();
-            return JsonSerializer.Serialize(pcStatus);
+            lock (pcStatus)
+            {
+                pcStatus.cpu.tjMax = (int)(pcStatus.cpu.core1Temp + pcStatus.cpu.core1DistanceToTjMax).Value;
+                // Seconds since system start, from the 64-bit millisecond counter, which does not
+                // wrap as the int one does after about 24.9 days.
+                pcStatus.board.tick = (int)(Environment.TickCount64/1000);
+                pcStatus.time = GetUnixTime();
+                return JsonSerializer.Serialize(pcStatus);
+            }
         }
         public string GetTimeOnlyJsonString()
         {
@@ -512,10 +518,11 @@ namespace ObdaRia.Comunication
         {
             if (NeedSend())
             {
-                // Polls every 200 ms until a timer tick has produced fresh data. It returns
-                // without sending when the DevicePort has pending output. The interval clock was
-                // already restarted, so that slot is skipped until the next interval.
-                while (!_data_ready)
+                // Polls every 200 ms until a timer tick has produced fresh data; with no sampling
+                // timer (refresh 0 at start) none will, and it sends at once. It returns without
+                // sending when the DevicePort has pending output. The interval clock was already
+                // restarted, so that slot is skipped until the next interval.
+                while (!_data_ready && _dispatcherTimer.IsEnabled)
                 {
                     Thread.Sleep(200);
                     if (dp._hasSomethingToWrite)

@@ -40,12 +40,12 @@ namespace ObdaRia.Comunication
                 if(rsp.Contains(cmd_pre_header))
                 {
                     // Key-down lines are dot-separated with "k" at index 1 and the profile and key
-                    // ids at 2 and 3, e.g. "ebf.k.2.5" gives profile 2, key 5.
+                    // ids at 2 and 3, e.g. "ebf.k.2.5" gives profile 2, key 5; a shorter line or
+                    // ids that are not numbers give '0'.
                     string[] rsp_items = rsp.Split('.');
-                    if (rsp_items[1].Equals("k"))
+                    if (rsp_items.Length > 3 && rsp_items[1].Equals("k")
+                        && int.TryParse(rsp_items[2], out profile_id) && int.TryParse(rsp_items[3], out key_id))
                     {
-                        profile_id = int.Parse(rsp_items[2]);
-                        key_id = int.Parse(rsp_items[3]);
                         System.Diagnostics.Trace.WriteLine("KEY DOWN " + profile_id + "." + key_id);
                         return cmd_key_down_notification;
                     }
