@@ -373,11 +373,12 @@ namespace ObdaRia
         }
 
         /// <summary>
-        /// The keypad's keywords are read again at the next tick.
+        /// The keypad's keywords are read again at the next tick; with no keypad chosen, only the
+        /// default profile changes.
         /// </summary>
-        public void onDynamicProfileConfigUpdated(Device dev)
+        public void onDynamicProfileConfigUpdated(Device? dev)
         {
-            _dynamicProfileConfigs.Remove(dev.Id ?? "");
+            _dynamicProfileConfigs.Remove(dev?.Id ?? "");
             var settings = new Settings();
             settings.Load();
             _dynamicProfileDefault = settings.DynamicProfileSwithingDefaultProfile;

@@ -75,6 +75,8 @@ namespace ObdaRia.ModelView
             this.timer.Interval = TimeSpan.FromSeconds(1);
             this.timer.Tick += new EventHandler(timer_Tick);
             this.timer.Start();
+            // Stopped with the window, so it neither ticks on nor keeps the closed window alive.
+            Closed += (sender, e) => this.timer.Stop();
 
         }
 
@@ -98,15 +100,16 @@ namespace ObdaRia.ModelView
         {
             var combo = (ComboBox)sender;
             _device = (Device)combo.SelectedItem;
-            Trace.WriteLine("dev : " + _device.DriverName + " " + _device.Id);
+            Trace.WriteLine("dev : " + _device?.DriverName + " " + _device?.Id);
             ui_profile_list.ItemsSource = _device?.GetProfiles();
 
             // Saves the previous device's config before it is replaced; on the first selection
             // there is nothing to save yet.
             if (Dpc != null) Dpc.Save(); // save current config of previous device
 
-            // Keyword edits from now on belong to the newly selected device.
-            Dpc = new DynamicProfileConfigs(_device.Id);
+            // Keyword edits from now on belong to the newly selected device; with none selected
+            // there are none.
+            Dpc = _device == null ? null : new DynamicProfileConfigs(_device.Id);
             Keyword_TextBox.Text = "";
         }
 
@@ -153,9 +156,10 @@ namespace ObdaRia.ModelView
 
         public void Save_click(object sender, RoutedEventArgs e)
         {
-            // Pending keyword edits are folded into the config before it is written out.
+            // Pending keyword edits are folded into the config before it is written out; with no
+            // device there is no config, and only the settings are saved.
             UpdateConfig();
-            Dpc.Save();
+            Dpc?.Save();
             settings.Save();
             MainWindow mw = (MainWindow)System.Windows.Application.Current.MainWindow;
             // Tells the main window so the new mapping takes effect for this device.

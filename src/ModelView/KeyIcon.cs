@@ -153,8 +153,12 @@ namespace ObdaRia.ModelView
         public void DeleteFromDevice(Device dev)
         {
             string? volName = dev?.GetDevicePath();
-            // With no device or volume path the path becomes relative and the delete targets a
-            // path that is not on the device.
+            // With no device or volume path there is nothing to delete: the path would be relative,
+            // and a file beside the program would go instead.
+            if (string.IsNullOrEmpty(volName))
+            {
+                return;
+            }
             string devicePath = volName + @"app_icons\" + GetFileName();
 
             Trace.WriteLine("devicePath = " + devicePath);

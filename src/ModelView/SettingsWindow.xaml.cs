@@ -67,7 +67,7 @@ namespace ObdaRia.ModelView
 		private void Auto_Start_Checked(object sender, RoutedEventArgs e)
 		{
 			//添加注册表项 实现开机自动启动
-			RegistryKey _rundll1 = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
+			using RegistryKey _rundll1 = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
 			// The registered path is built from the running assembly's folder plus a fixed exe
 			// name, so renaming the exe breaks start-up.
 			string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\" + "TorriLor Config.exe";
@@ -79,7 +79,7 @@ namespace ObdaRia.ModelView
 
 		private void Auto_Start_Unchecked(object sender, RoutedEventArgs e)
 		{
-			RegistryKey fRegistryKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
+			using RegistryKey fRegistryKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
 			// DeleteValue throws if the value is absent, for example when it was never registered.
 			fRegistryKey?.DeleteValue("TorriLor Config");
 			Trace.WriteLine("Auto_Start_Unchecked");
