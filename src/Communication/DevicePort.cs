@@ -202,7 +202,7 @@ namespace ObdaRia.Communication
                                 _device.Version = int.Parse(content);
                                 // Type "1" devices below version 22 get no id query and go
                                 // straight to loading key configs.
-                                if (_device.Type[0] != '1' || _device.Version >= 22)
+                                if (_device.Type[0] != Device.device_type_8_key || _device.Version >= 22)
                                 {
                                     _device.QuereDeviceId();
                                 }
@@ -256,7 +256,7 @@ namespace ObdaRia.Communication
                                 break;
                             case RspFromDevice.rsp_authenticate_device:
                                 if (_device.Authenticate(content) == false
-                                    && _device.Type[0] != '2')
+                                    && _device.Type[0] != Device.device_type_wireless_dongle)
                                 {
                                     MessageBox.Show(Resource.AuthFailedContent, Resource.AuthFailedCaption,
                                         MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.Yes);

@@ -190,7 +190,7 @@ namespace ObdaRia.Comunication
                     // found is taken as the device volume without checking for an ID file. With
                     // two such drives attached, the choice depends on drive order. Type must not
                     // be empty here, because Type[0] is read.
-                    if(Version < 22 && Type[0] == '1')
+                    if(Version < 22 && Type[0] == device_type_8_key)
                     {
                         DevicePort.WriteLog("Old version firmware, VOl = " + d.Name + " guessVol = " + DriverName);
                         DriverName = d.Name;
@@ -534,18 +534,18 @@ namespace ObdaRia.Comunication
                 {
                     switch (Type[0])
                     {
-                        case '1':
+                        case device_type_8_key:
                             // For type '1', versions 1 to 23 are too low. For type '3', only
                             // version 1 is too low. A Version of 0 is left to the factory-mode
                             // check below.
                             versionTooLow = Version < 24 && Version > 0; break;
-                        case '3':
+                        case device_type_4_key_wireless:
                             versionTooLow= Version < 2 && Version > 0; break;
-                        case '2':
+                        case device_type_wireless_dongle:
                             break;
-                        case '4':
+                        case device_type_8_key_wireless:
                             break;
-                        case '5':
+                        case device_type_knob:
                             break;
                         default: Type = "Unknown"; break;
                     }

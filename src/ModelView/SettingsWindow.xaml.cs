@@ -38,9 +38,9 @@ namespace ObdaRia.ModelView
 			Trace.WriteLine(_settings.Language);
 			// An empty Language, the default when no file exists, matches none of these and leaves
 			// the combo unselected.
-			if (_settings.Language.Equals("en")) ui_combo.SelectedIndex = 0;
-			else if (_settings.Language.Equals("zh")) ui_combo.SelectedIndex = 1;
-			else if (_settings.Language.Equals("ja")) ui_combo.SelectedIndex = 2;
+			if (_settings.Language.Equals(LanguageSelectWindow.L_English)) ui_combo.SelectedIndex = 0;
+			else if (_settings.Language.Equals(LanguageSelectWindow.L_Chinese)) ui_combo.SelectedIndex = 1;
+			else if (_settings.Language.Equals(LanguageSelectWindow.L_Japanese)) ui_combo.SelectedIndex = 2;
 
 
 		}
@@ -118,7 +118,7 @@ namespace ObdaRia.ModelView
 		/// </summary>
 		private void OnLanguageChanged(object sender, RoutedEventArgs e)
 		{
-			var language_setting = new List<string> { "en", "zh", "ja" };
+			var language_setting = new List<string> { LanguageSelectWindow.L_English, LanguageSelectWindow.L_Chinese, LanguageSelectWindow.L_Japanese };
 			Trace.WriteLine("OnLanguageChanged idx = " + ui_combo.SelectedIndex.ToString());
 			// Setting SelectedIndex in the constructor also raises this handler, so opening the
 			// window rewrites the settings file.
