@@ -193,7 +193,7 @@ namespace ObdaRia.Communication
                         int len = line.Length;
                         Trace.WriteLine("DEV >> " + line + " len=" + len);
                         RspFromDevice rsp = new RspFromDevice();
-                        char packetType = rsp.Parse(line.Substring(0, len), out string content, out int profile_id, out int key_id);
+                        char packetType = rsp.Parse(line, out string content, out int profile_id, out int key_id);
                         switch (packetType)
                         {
                             case RspFromDevice.rsp_version:
@@ -268,7 +268,7 @@ namespace ObdaRia.Communication
                     }
                     catch (Exception e)
                     {
-                        WriteLog("exception : " + e.Message.ToString());
+                        WriteLog("exception : " + e.Message);
                         Trace.WriteLine(System.Environment.CurrentManagedThreadId + " - 读串口失败:" + _port.PortName);
                         WriteLog(System.Environment.CurrentManagedThreadId + " - 读串口失败:" + _port.PortName);
                     }

@@ -171,8 +171,7 @@ namespace ObdaRia.Comunication
             // volName is a drive root that ends in a backslash (for example "E:\"), so the path
             // becomes "E:\configs\<Id>".
             string result = volName + "configs\\" + Id;
-            string outpath = result;
-            Trace.WriteLine(outpath + (File.Exists(outpath) ? " Found" : " Not Found"));
+            Trace.WriteLine(result + (File.Exists(result) ? " Found" : " Not Found"));
             return (File.Exists(result));
         }
 

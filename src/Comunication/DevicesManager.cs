@@ -196,7 +196,7 @@ namespace ObdaRia.Comunication
                 for (int i = 0; i < _devices.Count; i++)
                 {
 
-                    Device dev = (Device)_devices[i];
+                    Device dev = _devices[i];
                     if (!InTorrilorPortsList(dev.Com, akbPorts))
                     {
                         Trace.WriteLine("remove device : " + dev.Com + " [" + driverName + "]");

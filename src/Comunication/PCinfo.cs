@@ -484,7 +484,7 @@ namespace ObdaRia.Comunication
                 catch (Exception e)
                 {
 
-                    DevicePort.WriteLog("write pcs info exception : " + e.Message.ToString() );
+                    DevicePort.WriteLog("write pcs info exception : " + e.Message);
                 }
             }
         }

@@ -135,9 +135,8 @@ namespace ObdaRia.ModelView
         public void Default_Layer_Combo_Selection_Changed(object sender, SelectionChangedEventArgs e)
         {
             var combo = (ComboBox)sender;
-            int selectedIdx = combo.SelectedIndex;
             // Stored 1-based: index 0 is saved as profile 1.
-            settings.DynamicProfileSwithingDefaultProfile = selectedIdx+1;
+            settings.DynamicProfileSwithingDefaultProfile = combo.SelectedIndex + 1;
   
         }
 
@@ -149,8 +148,7 @@ namespace ObdaRia.ModelView
             _profile = (Profile)list.SelectedItem;
             if (_profile == null) return;
             // Shows the keyword already mapped to this profile, or an empty box when none is set.
-            string? keyword = Dpc.GetAppNameByProfileId(_profile.Id);
-            Keyword_TextBox.Text = keyword == null ? "" : keyword;
+            Keyword_TextBox.Text = Dpc.GetAppNameByProfileId(_profile.Id) ?? "";
             
         }
 

@@ -115,8 +115,7 @@ namespace ObdaRia.ModelView
         private void PresetManagement_Click(object sender, RoutedEventArgs e)
         {
             SetPresetsLibPath sp = new SetPresetsLibPath();
-            bool? Result = sp.ShowDialog();
-            if(Result ?? false)
+            if (sp.ShowDialog() == true)
             {
                 // Reloads only when the path dialog returned true, since only then can the gallery
                 // path have changed.
@@ -131,9 +130,9 @@ namespace ObdaRia.ModelView
         void UpdatePresetsCfgListView()
         {
             Settings settings = new Settings();
-            if (settings != null) settings.Load();
+            settings.Load();
 
-            string? PresetsGalleryPath = settings?.PresetsGalleryPath;
+            string? PresetsGalleryPath = settings.PresetsGalleryPath;
             if (PresetsGalleryPath != null)
             {
                 Pcm = new PresetsCfgHelper(PresetsGalleryPath);

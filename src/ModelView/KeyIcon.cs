@@ -76,7 +76,6 @@ namespace ObdaRia.ModelView
             {
                 try 
                 {
-                    string fileDir = GetFileDirectory() + @"\" + GetFileName();
                     BitmapImage image = new BitmapImage();
 
 
@@ -89,7 +88,7 @@ namespace ObdaRia.ModelView
                     image.CacheOption = BitmapCacheOption.OnLoad;
 
                     image.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
-                    image.UriSource = new Uri(fileDir);
+                    image.UriSource = new Uri(GetFilePath());
                     image.EndInit();
                     return image;
 

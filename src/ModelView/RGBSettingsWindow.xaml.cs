@@ -34,11 +34,10 @@ namespace ObdaRia.ModelView
             Settings settings = new Settings();
             // Loads first so unrelated settings survive the save.
             settings.Load();
-            // Each channel is narrowed to a byte, giving a 0 to 255 value per channel.
-            settings.RgbColorR = (byte)main.SelectedColor.R;
-            settings.RgbColorG = (byte)main.SelectedColor.G;
-            settings.RgbColorB = (byte)main.SelectedColor.B;
-            settings.RgbColorA = (byte)main.SelectedColor.A;
+            settings.RgbColorR = main.SelectedColor.R;
+            settings.RgbColorG = main.SelectedColor.G;
+            settings.RgbColorB = main.SelectedColor.B;
+            settings.RgbColorA = main.SelectedColor.A;
             settings.RgbMode = ui_mode.SelectedIndex;
             settings.Save();
 

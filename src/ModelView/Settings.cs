@@ -107,9 +107,7 @@ namespace ObdaRia.ModelView
 		/// </summary>
 		private string getSavedFilePath()
 		{
-			string CurDir = Directory.GetCurrentDirectory();
-			var fullPath = CurDir + @"\settings.txt";
-			return fullPath;
+			return Directory.GetCurrentDirectory() + @"\settings.txt";
 		}//getSavedFilePath()
 
 		/// <summary>
@@ -137,8 +135,7 @@ namespace ObdaRia.ModelView
 				// Index 1 maps to 3 seconds in GetPcinfoRefreshFreqInSec.
 				PcinfoFreshFrequencyIndex = 1;
 				AutoStart = false;
-				TimeZoneInfo localZone = TimeZoneInfo.Local;
-				TzId = localZone.Id;
+				TzId = TimeZoneInfo.Local.Id;
 				this.PresetsGalleryPath = "";
 				EnableDynamicProfileSwitching = false;
 				DynamicProfileSwithingDefaultProfile = 1;
@@ -166,8 +163,7 @@ namespace ObdaRia.ModelView
 			// Older files without TzId deserialize it as null; the local zone fills the gap.
 			if (TzId == null)
 			{
-				TimeZoneInfo localZone = TimeZoneInfo.Local;
-				TzId = localZone.Id;
+				TzId = TimeZoneInfo.Local.Id;
 			}
 
 			EnableDynamicProfileSwitching = config.EnableDynamicProfileSwitching;

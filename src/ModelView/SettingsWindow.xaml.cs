@@ -30,8 +30,7 @@ namespace ObdaRia.ModelView
 			ui_settings_timezone.ItemsSource = lst;
 			// FindSystemTimeZoneById throws if the stored id no longer exists on this machine;
 			// IndexOf gives -1 when no entry matches.
-			TimeZoneInfo f = TimeZoneInfo.FindSystemTimeZoneById(_settings.TzId);
-			ui_settings_timezone.SelectedIndex = lst.IndexOf(f);
+			ui_settings_timezone.SelectedIndex = lst.IndexOf(TimeZoneInfo.FindSystemTimeZoneById(_settings.TzId));
 
 			var language_setting = new List<string> { "English", "中文", "日本語" };
 			ui_combo.ItemsSource = language_setting;
@@ -51,14 +50,12 @@ namespace ObdaRia.ModelView
 		/// </summary>
 		private void Save_Button_Click(object sender, RoutedEventArgs e)
 		{
-			int ii = this.ui_settings_pcinfo_refresh.SelectedIndex;
-			_settings.PcinfoFreshFrequencyIndex = ii;
+			_settings.PcinfoFreshFrequencyIndex = ui_settings_pcinfo_refresh.SelectedIndex;
 
 			var lst = TimeZoneInfo.GetSystemTimeZones();
 			// The index is valid because the list was filled from GetSystemTimeZones in the
 			// constructor, in the same order.
-			var t = lst[ui_settings_timezone.SelectedIndex];
-			_settings.TzId = t.Id;
+			_settings.TzId = lst[ui_settings_timezone.SelectedIndex].Id;
 
 			_settings.Save();
 			Close();

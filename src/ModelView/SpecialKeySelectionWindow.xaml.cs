@@ -32,7 +32,7 @@ namespace ObdaRia.ModelView
 		/// </summary>
 		private List<ComboData> CreateNumpad()
 		{
-			var Numpad_ListViewData = new List<ComboData>
+			return new List<ComboData>
 			{
 				new ComboData { HidCode =   0, Display = "", ScriptKeyword = "" },
 				new ComboData { HidCode = 83, Display = Resource.SKNumLock, ScriptKeyword = "NUMLOCK" },
@@ -54,7 +54,6 @@ namespace ObdaRia.ModelView
 				new ComboData { HidCode = 99, Display = ".", ScriptKeyword = "KP_DOT" },
 				new ComboData { HidCode = 103, Display = "=", ScriptKeyword = "KP_EQUAL" },
 			};
-			return Numpad_ListViewData;
 		}//CreateNumpad()
 
 		/// <summary>
@@ -63,7 +62,7 @@ namespace ObdaRia.ModelView
 		/// </summary>
 		private List<ComboData> CreateFn()
 		{
-			var Fn_ListViewData = new List<ComboData>
+			return new List<ComboData>
 			{
 				new ComboData { HidCode =   0, Display = "", ScriptKeyword = "" },
 				new ComboData { HidCode =  58, Display = "F1", ScriptKeyword = "F1" },
@@ -79,12 +78,11 @@ namespace ObdaRia.ModelView
 				new ComboData { HidCode =  68, Display = "F11", ScriptKeyword = "F11" },
 				new ComboData { HidCode =  69, Display = "F12", ScriptKeyword = "F12" },
 			};
-			return Fn_ListViewData;
 		}//CreateFn()
 
 		private List<ComboData> CreateOther()
 		{
-			var Other_ListViewData = new List<ComboData>
+			return new List<ComboData>
 			{
 				new ComboData { HidCode =  0, Display = "", ScriptKeyword = "" },
 				new ComboData { HidCode = 43, Display = "Tab", ScriptKeyword = "TAB" },
@@ -104,7 +102,6 @@ namespace ObdaRia.ModelView
 				new ComboData { HidCode = 80, Display = Resource.ArrowKeyLeft, ScriptKeyword = "LEFT" },
 				new ComboData { HidCode = 79, Display = Resource.ArrowKeyRight, ScriptKeyword = "RIGHT" },
 			};
-			return Other_ListViewData;
 		}//CreateOther()
 
 		public SpecialKeySelectionWindow()
