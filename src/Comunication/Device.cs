@@ -20,7 +20,7 @@ namespace ObdaRia.Comunication
         public string _id;
         public string _type;
         public string _name;
-        public string _driverName;
+        public string _driveName;
         public bool _authenticateResult = false;
 
         public byte[] AuthToken;
@@ -110,19 +110,19 @@ namespace ObdaRia.Comunication
                 }
             }
         }
-        public string DriverName
+        public string DriveName
         {
             get
             {
-                return _driverName;
+                return _driveName;
             }
 
             set
             {
-                if (_driverName != value)
+                if (_driveName != value)
                 {
-                    _driverName = value;
-                    OnPropertyChanged("DriverName");
+                    _driveName = value;
+                    OnPropertyChanged("DriveName");
                 }
             }
         }
@@ -148,7 +148,7 @@ namespace ObdaRia.Comunication
 
         public string GetDevicePath()
         {
-            return DriverName;
+            return DriveName;
         }
 
         public long GetAvailableSpace()
@@ -158,7 +158,7 @@ namespace ObdaRia.Comunication
             foreach (DriveInfo d in allDrives)
             {
                 if (d.IsReady == true && d.DriveType == System.IO.DriveType.Removable && d.TotalSize <= 3200000
-                            && DriverName != null && DriverName.Length > 0 && d.Name.Equals(DriverName))
+                            && DriveName != null && DriveName.Length > 0 && d.Name.Equals(DriveName))
                 {
                     return d.AvailableFreeSpace;
                 }
@@ -191,32 +191,32 @@ namespace ObdaRia.Comunication
                     // be empty here, because Type[0] is read.
                     if(Version < 22 && Type[0] == device_type_8_key)
                     {
-                        DevicePort.WriteLog("Old version firmware, VOl = " + d.Name + " guessVol = " + DriverName);
-                        DriverName = d.Name;
+                        DevicePort.WriteLog("Old version firmware, VOl = " + d.Name + " guessVol = " + DriveName);
+                        DriveName = d.Name;
                         return;
                     }
                     else
                     {
                         if (ContainIdFile(d.Name))
                         {
-                            DriverName = d.Name;
-                            DevicePort.WriteLog("Match ID and VOl = " + DriverName);
+                            DriveName = d.Name;
+                            DevicePort.WriteLog("Match ID and VOl = " + DriveName);
                             return;
                         }
                     }
                 }
             }
-            // If no drive matches, DriverName keeps its previous value.
+            // If no drive matches, DriveName keeps its previous value.
             DevicePort.WriteLog("Did not found device volume [" + Id + "] : ver = " + Version + " name = " + Name);
         }
         public int NumOfKeys = 8;
         private byte[] Key = Encoding.UTF8.GetBytes("<DEVICE_AUTH_KEY>");
-        public Device(string com, int numOfKeys, int numOfProfiles, string driverName, PcInfo pcinfo)
+        public Device(string com, int numOfKeys, int numOfProfiles, string driveName, PcInfo pcinfo)
         {
             Com = com;
             NumOfKeys = numOfKeys;
             this.numOfProfiles = numOfProfiles;
-            DriverName = driverName;
+            DriveName = driveName;
             // One Profile is created for each slot, numbered from 1, so profiles never holds nulls
             // after construction.
             profiles = new Profile[numOfProfiles];
@@ -576,7 +576,7 @@ namespace ObdaRia.Comunication
             {
                 return Name;
             }
-            return Name + " - " + DriverName;
+            return Name + " - " + DriveName;
         }
 
         public Profile[] GetProfiles()

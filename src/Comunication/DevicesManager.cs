@@ -47,19 +47,19 @@ namespace ObdaRia.Comunication
         /// </summary>
         private void watcher_EventArrived(object sender, EventArrivedEventArgs e)
         {
-            string driverName = "";
+            string driveName = "";
             EventType eventType = (EventType)Convert.ToInt16(e.NewEvent.Properties["EventType"].Value);
 
 
             if (EventType.Inserted == eventType)
             {
-                Trace.WriteLine("Insert " + driverName);
-                onUsbInserted(driverName);
+                Trace.WriteLine("Insert " + driveName);
+                onUsbInserted(driveName);
             }
             else if (EventType.Removed == eventType)
             {
-                Trace.WriteLine("Remove " + driverName);
-                onUsbRemoved(driverName);
+                Trace.WriteLine("Remove " + driveName);
+                onUsbRemoved(driveName);
             }
         }
 
@@ -155,7 +155,7 @@ namespace ObdaRia.Comunication
         /// Devices are keyed by COM name. A port already in _devices is skipped, so repeated insert
         /// events do not create duplicates. Every new device gets 8 keys and 5 profiles.
         /// </summary>
-        public void CreateDeviceIfNeeded(string driverName)
+        public void CreateDeviceIfNeeded(string driveName)
         {
             var akbPorts = GetUsbPorts();
             if (akbPorts != null)
@@ -167,10 +167,10 @@ namespace ObdaRia.Comunication
                     {
                         // The drive name from the event is only an initial guess. Authentication
                         // later replaces it through FindDeviceVolume.
-                        Device dev = new Device(akbPorts[i].Com, 8, 5, driverName, _pcinfo);
+                        Device dev = new Device(akbPorts[i].Com, 8, 5, driveName, _pcinfo);
                         dev.ActiveProfileId = 1;
                         dev.ActiveKeyId = 0;
-                        DevicePort.WriteLog("create device : " + akbPorts[i].Com + " [" + driverName + "] - " + dev.GetHashCode());
+                        DevicePort.WriteLog("create device : " + akbPorts[i].Com + " [" + driveName + "] - " + dev.GetHashCode());
                         _devices.Add(dev);
 
                         App.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
@@ -187,7 +187,7 @@ namespace ObdaRia.Comunication
         /// ports as devices remain (one unplugged, another plugged in). If no ports remain at all,
         /// GetUsbPorts returns null and every device is removed.
         /// </summary>
-        public void RemoveDeviceIfNeeded(string driverName)
+        public void RemoveDeviceIfNeeded(string driveName)
         {
             var akbPorts = GetUsbPorts() ?? new List<DevicePort.UsbPortInfo>();
             if (akbPorts != null)
@@ -199,7 +199,7 @@ namespace ObdaRia.Comunication
                     Device dev = _devices[i];
                     if (!InTorrilorPortsList(dev.Com, akbPorts))
                     {
-                        Trace.WriteLine("remove device : " + dev.Com + " [" + driverName + "]");
+                        Trace.WriteLine("remove device : " + dev.Com + " [" + driveName + "]");
                         // The COM name is copied into a local so the posted callback does not
                         // depend on dev after it is removed.
                         var comName = dev.Com;
@@ -211,7 +211,7 @@ namespace ObdaRia.Comunication
                         // The index is stepped back after RemoveAt so the next device, which
                         // shifts into slot i, is not skipped.
                         i--;
-                        Trace.WriteLine("stop device : " + dev.Com + " [" + driverName + "]");
+                        Trace.WriteLine("stop device : " + dev.Com + " [" + driveName + "]");
                         dev.Stop();
                         Trace.WriteLine("stopped");
                     }

@@ -100,7 +100,7 @@ namespace ObdaRia.ModelView
         {
             var combo = (ComboBox)sender;
             _device = (Device)combo.SelectedItem;
-            Trace.WriteLine("dev : " + _device?.DriverName + " " + _device?.Id);
+            Trace.WriteLine("dev : " + _device?.DriveName + " " + _device?.Id);
             ui_profile_list.ItemsSource = _device?.GetProfiles();
 
             // Saves the previous device's config before it is replaced; on the first selection
