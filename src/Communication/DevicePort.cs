@@ -235,8 +235,8 @@ namespace ObdaRia.Communication
                                         Thread.Sleep(100);
                                         rest += more = _port.ReadExisting();
                                     } while (more.Length > 0);
-                                    KeyCfg aliasOwner = _device.GetActiveKey();
-                                    aliasOwner?.OnGotScript(content + "\n" + rest);
+                                    KeyCfg scriptOwner = _device.GetActiveKey();
+                                    scriptOwner?.OnGotScript(content + "\n" + rest);
                                 }
                                 break;
                             case RspFromDevice.rsp_device_id:

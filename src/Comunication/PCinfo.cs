@@ -22,7 +22,7 @@ namespace ObdaRia.Comunication
     /// </summary>
     public class PcInfo
     {
-        private bool FirstFun = true;
+        private bool FirstCall = true;
         private PcStatus pcStatus = new PcStatus();
         private PcStatusOnlyTime pcTime = new PcStatusOnlyTime();
         /// <summary>
@@ -494,10 +494,10 @@ namespace ObdaRia.Comunication
 
             // The first call always sends and starts the interval clock. With FreqInSec 0, no
             // later call sends.
-            if (FirstFun)
+            if (FirstCall)
             {
                 stopwatch.Start();
-                FirstFun = false;
+                FirstCall = false;
                 return true;
             }
             else if (FreqInSec == 0)
@@ -780,9 +780,9 @@ namespace ObdaRia.Comunication
         {
 
             // The file is opened and closed for every line. AppendText creates it if missing.
-            StreamWriter OsWrite = File.AppendText(GetExecutableDir() + "\\" + _log_file_name);
-            OsWrite.WriteLine(content);
-            OsWrite.Close();
+            StreamWriter writer = File.AppendText(GetExecutableDir() + "\\" + _log_file_name);
+            writer.WriteLine(content);
+            writer.Close();
         }
         public void RemoveLog()
         {

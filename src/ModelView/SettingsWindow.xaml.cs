@@ -64,21 +64,21 @@ namespace ObdaRia.ModelView
 		private void Auto_Start_Checked(object sender, RoutedEventArgs e)
 		{
 			//添加注册表项 实现开机自动启动
-			using RegistryKey _rundll1 = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
+			using RegistryKey runKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
 			// The registered path is built from the running assembly's folder plus a fixed exe
 			// name, so renaming the exe breaks start-up.
 			string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\" + "TorriLor Config.exe";
 			Trace.WriteLine("Auto_Start_Checked path=" + path);
-			if (_rundll1 == null)
+			if (runKey == null)
 				return;
-			_rundll1.SetValue("TorriLor Config", path);
+			runKey.SetValue("TorriLor Config", path);
 		}
 
 		private void Auto_Start_Unchecked(object sender, RoutedEventArgs e)
 		{
-			using RegistryKey fRegistryKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
+			using RegistryKey runKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
 			// DeleteValue throws if the value is absent, for example when it was never registered.
-			fRegistryKey?.DeleteValue("TorriLor Config");
+			runKey?.DeleteValue("TorriLor Config");
 			Trace.WriteLine("Auto_Start_Unchecked");
 		}
 
